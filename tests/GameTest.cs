@@ -72,16 +72,22 @@ public abstract class GameTest : IDisposable
     protected void Point(int x, int y, float way) => Cell(x, y).transform.rotation = Quaternion.Euler(0, way, 0);
 
     /// <summary>Lays the arrows from the entry corner along the bottom row and up column 1 to the
-    /// left box of that colour that is open.</summary>
+    /// open left box of that colour or, where there is none, up to the open top box.</summary>
     protected void Steer(string colour)
     {
-        int row = Enumerable.Range(0, gm.GetFieldHeight() - 1).First(j => Cell(0, j).tag == colour);
-        for (int i = 2; i < gm.GetFieldWidth(); i++)
+        int width = gm.GetFieldWidth(), height = gm.GetFieldHeight();
+        int row = Enumerable.Range(0, height - 1).FirstOrDefault(j => Cell(0, j).tag == colour, -1);
+        int column = row >= 0 ? 1 : Enumerable.Range(1, width - 1).First(i => Cell(i, height - 1).tag == colour);
+        for (int i = column + 1; i < width; i++)
             Point(i, 0, Left);
-        for (int j = 0; j < row; j++)
-            Point(1, j, Up);
-        Point(1, row, Left);
+        for (int j = 0; j < (row >= 0 ? row : height - 1); j++)
+            Point(column, j, Up);
+        if (row >= 0)
+            Point(1, row, Left);
     }
+
+    /// <summary>The sphere farthest along, on the field.</summary>
+    protected static MoveSphere Leading() => FindAll<MoveSphere>().OrderBy(s => s.transform.position.x).First();
 
     /// <summary>The sphere that enters the field next.</summary>
     protected MoveSphere NextSphere() =>
