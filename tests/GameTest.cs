@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
 using UnityEngine;
 using Xunit;
 
@@ -24,10 +27,21 @@ public abstract class GameTest : IDisposable
         // Its state is static: it outlives a run of the engine, as it outlives a scene.
         DisplayEffects.NoEffect();
         Engine.Output = printed.Add;
+        // No score server unless a test starts one: the proxy points at a closed port here.
+        HttpClient.DefaultProxy = new WebProxy("http://localhost:" + FreePort());
         Program.Start(seed);
     }
 
-    public void Dispose() => File.Delete(prefs);
+    public virtual void Dispose() => File.Delete(prefs);
+
+    protected static int FreePort()
+    {
+        TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
 
     protected static void Type(params string[] commands)
     {
