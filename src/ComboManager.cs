@@ -90,8 +90,8 @@ public class ComboManager : MonoBehaviour
 
     public void CalcCombo(string tag, bool isSuccess)
     {
-        // The first call always counts as 1 with its tag, even when isSuccess is false.
-        if (combo == 0)
+        // The first success counts as 1 with its tag; a miss starts no chain.
+        if (combo == 0 && isSuccess)
         {
             prevTag = tag;
             combo++;

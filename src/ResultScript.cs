@@ -151,8 +151,7 @@ public class ResultScript : MonoBehaviour {
         Destroy(tsd.transform.gameObject);
         DisplayEffects de = FindObjectOfType(typeof(DisplayEffects)) as DisplayEffects;
         Destroy(de.transform.gameObject);
-        // Only the SoundManager component is destroyed; its GameObject and AudioSource stay.
-        Destroy(soundManager);
+        Destroy(soundManager.gameObject);
 
         yield return new WaitForSeconds(1.0f);
 

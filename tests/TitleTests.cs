@@ -123,7 +123,7 @@ public class TitleTests : GameTest
     }
 
     [Fact]
-    public void GoTitleFromTheResultStartsTheTitleAfresh()
+    public void GoTitleFromTheResultStartsTheTitleAfreshWithOnlyItsTrack()
     {
         Start();
         Application.LoadLevel("result");
@@ -134,5 +134,6 @@ public class TitleTests : GameTest
         Assert.Single(FindAll<TemporarySaveData>());
         Assert.Single(FindAll<DisplayEffects>());
         Assert.NotNull(Drawn("button", "GAME START"));
+        Assert.Equal(new[] { "title" }, FindAll<AudioSource>().Where(a => a.isPlaying).Select(a => a.clip.name));
     }
 }
