@@ -5,9 +5,9 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum TextAnchor { UpperLeft, MiddleCenter, LowerLeft, LowerCenter }
 
-    public enum KeyCode { None, M, LeftShift, Mouse0, Mouse1 }
+    public enum KeyCode { LeftShift, Mouse0, Mouse1 }
 
     public class Font : Object { }
 

@@ -106,8 +106,6 @@ namespace UnityEngine
 
         public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
 
-        public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
-
         public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
 
         /// <summary>Calls the method of that name, of any visibility, on every script of the object.</summary>
@@ -138,8 +136,6 @@ namespace UnityEngine
         public AudioSource audio => gameObject.GetComponent<AudioSource>();
 
         public override string name { get => gameObject.name; set => gameObject.name = value; }
-
-        public Component GetComponent(Type type) => gameObject.GetComponent(type);
 
         /// <summary>The copy that Instantiate puts on a new object: an engine component keeps its state.</summary>
         internal virtual Component CopyTo(GameObject go)
