@@ -55,13 +55,11 @@ public static class Program
                 break;
             case "click":
             case "rclick":
+            case "move":
                 string[] xy = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
                 Engine.MoveMouse(Number(xy[0]), Number(xy[1]));
-                Engine.Click(words[0] == "rclick");
-                break;
-            case "move":
-                string[] point = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-                Engine.MoveMouse(Number(point[0]), Number(point[1]));
+                if (words[0] != "move")
+                    Engine.Click(words[0] == "rclick");
                 break;
             case "key":
                 Engine.Hold(rest);

@@ -184,6 +184,18 @@ public class PlayTests : GameTest
         Assert.Single(boxes, b => b.tag == colour);
     }
 
+    [Fact]
+    public void InThreeBoxesTheEndOfABoxLockReopensOnlyTheOpenBoxes()
+    {
+        Start(records: Unlocked);
+        StartGame("THREE BOXES");
+        gm.Damage(-100); // no sphere is played home
+        NextEvent(GameManager.Events.TopBoxesLock);
+        Assert.Equal(0, FindAll<BoxController>().Count(b => !b.IsLocked()));
+        NextEvent(GameManager.Events.Default);
+        Assert.Equal(new[] { "cyan", "magenta", "yellow" }, FindAll<BoxController>().Where(b => !b.IsLocked()).Select(b => b.tag).OrderBy(t => t));
+    }
+
     /// <summary>Waits for the next roll of the event roulette, which comes out as that event.</summary>
     void NextEvent(GameManager.Events expected)
     {

@@ -74,11 +74,13 @@ public class RankingTests : GameTest
         Result();
         StartServer();
         Submit("best", 5000);
-        Type("type alice", "click SUBMIT", "click SUBMIT", "wait 1");
+        Type("type alexandrinas", "click SUBMIT", "click SUBMIT", "wait 1");
+        Assert.NotNull(Drawn("textfield", "alexandrin"));
         Assert.NotNull(Drawn("label", "2"));
         Assert.Null(Drawn("button", "SUBMIT"));
-        Assert.Equal(1, Post("getscore.php", ("mode", "standard")).Split("alice").Length - 1);
-        Assert.Contains("\"score\":1234", Post("getscore.php", ("mode", "standard")));
+        string ranking = Post("getscore.php", ("mode", "standard"));
+        Assert.Single(ranking.Split("\"alexandrin\"").Skip(1));
+        Assert.Contains("\"name\":\"alexandrin\",\"score\":1234", ranking);
     }
 
     [Fact]
