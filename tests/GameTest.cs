@@ -103,10 +103,6 @@ public abstract class GameTest : IDisposable
     /// <summary>The sphere farthest along, on the field.</summary>
     protected static MoveSphere Leading() => FindAll<MoveSphere>().OrderBy(s => s.transform.position.x).First();
 
-    /// <summary>The sphere that enters the field next.</summary>
-    protected MoveSphere NextSphere() =>
-        FindAll<MoveSphere>().OrderBy(s => s.transform.position.x).First(s => s.transform.position.x >= 66 - 0.01f);
-
     protected static float Private(object target, string field) =>
         Convert.ToSingle(target.GetType().GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(target));
 }

@@ -120,7 +120,7 @@ namespace UnityEngine
                 if (m == null)
                     continue;
                 received = true;
-                m.Invoke(c, m.GetParameters().Length == 0 ? null : new[] { value });
+                Engine.Invoke(m, c, value);
             }
             if (!received && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError($"SendMessage {methodName} has no receiver on {name}");
@@ -173,7 +173,7 @@ namespace UnityEngine
                 Debug.LogError($"Coroutine '{methodName}' couldn't be started!");
                 return null;
             }
-            IEnumerator routine = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value });
+            IEnumerator routine = (IEnumerator)Engine.Invoke(m, this, value);
             return Engine.StartCoroutine(this, routine, methodName);
         }
 
