@@ -75,19 +75,19 @@ public class MoveSphere : MonoBehaviour {
                 }
             } else if (hit.transform.tag == this.transform.tag) {
                 cm.CalcCombo(this.tag, true);
-                StartCoroutine("Success");
+                gm.StartCoroutine(Success());
                 if (TemporarySaveData.GetGameMode() == TemporarySaveData.GameMode.ThreeBoxes) {
                     gm.LockNext(this.tag);
                 }
             } else {
-                StartCoroutine("Failure");
+                gm.StartCoroutine(Failure());
                 cm.CalcCombo(this.tag, false);
             }
         }
     }
 
     IEnumerator WaitForRotation (Transform t) {
-        StartCoroutine("JustBonus");
+        gm.StartCoroutine(JustBonus());
         while (t.tag == "movingArrow") {
             yield return new WaitForSeconds(0);
         }
@@ -107,14 +107,14 @@ public class MoveSphere : MonoBehaviour {
     void OnCollisionEnter (Collision collision) {
         // Any collision except with an arrow counts as a miss.
         if (collision.transform.tag != "arrow") {
-            StartCoroutine ("Failure");
+            gm.StartCoroutine (Failure());
         }
     }
 
     IEnumerator Success () {
         gm.AddScore(Mathf.CeilToInt(100 * cm.GetComboPower()));
         // Destroying the object takes effect at the end of the frame, so the position is still
-        // readable below.
+        // readable below. This runs on the GameManager, so it outlives the sphere.
         Destroy(this.gameObject);
         GameObject effect = destroyPrefab;
         int combo = ComboManager.GetCombo();

@@ -35,6 +35,7 @@ public class PlayTests : GameTest
         Assert.NotNull(Drawn("label", "1"));
         Assert.Equal(5, gm.GetHealth());
         Assert.Equal(152f, Engine.Screen.Last(c => c.kind == "label" && c.text == "").rect.width, 3);
+        WaitUntil(() => !Engine.Objects.Any(go => go.name == "Burst(Clone)"), 1.1f);
         string second = Leading().tag;
         Steer(new[] { "magenta", "cyan", "yellow" }.First(c => c != second));
         WaitUntil(() => gm.GetHealth() == 4, 8);
@@ -43,6 +44,7 @@ public class PlayTests : GameTest
         Assert.Equal(121.6f, Engine.Screen.Last(c => c.kind == "label" && c.text == "").rect.width, 3);
         int countdown = Engine.Screen.IndexOf(Drawn("label", "NEXT EVENT")) + 1;
         Assert.Equal(Mathf.CeilToInt(gm.GetEventTimer()).ToString(), Engine.Screen[countdown].text);
+        WaitUntil(() => !Engine.Objects.Any(go => go.name == "Fail(Clone)"), 1.1f);
     }
 
     float Yaw(int x, int y) => Cell(x, y).transform.rotation.eulerAngles.y;
@@ -99,11 +101,12 @@ public class PlayTests : GameTest
         WaitUntil(() => ComboManager.GetCombo() == 2, 15);
         Assert.True(combo.transform.position.x > 100);
         WaitUntil(() => ComboManager.GetCombo() == 3, 6);
+        Assert.Contains(Engine.Objects, go => go.name == "BigBurst(Clone)");
         Type("wait 1");
         Assert.Equal(61f, combo.transform.position.x, 2);
         Assert.NotNull(Drawn("label", "3"));
         Assert.Equal(100 + 100 + 338, gm.GetScore());
-        Assert.Contains(Engine.Objects, go => go.name == "BigBurst(Clone)");
+        Assert.DoesNotContain(Engine.Objects, go => go.name == "BigBurst(Clone)");
     }
 
     [Fact]
@@ -119,7 +122,7 @@ public class PlayTests : GameTest
         GameObject burst = Engine.Objects.First(go => go.name == "RainbowBurst(Clone)");
         Assert.Equal("star", burst.GetComponent<AudioSource>().lastOneShot.name);
         Type("wait 1.1");
-        Assert.False(burst.GetComponent<Renderer>().enabled);
+        Assert.DoesNotContain(burst, Engine.Objects);
         WaitUntil(() => gm.GetScore() == Mathf.CeilToInt(100 * Mathf.Pow(1.5f, 11)), 2);
     }
 

@@ -164,6 +164,9 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
 
+        /// <summary>Runs a routine, of this or another script, as this behaviour's coroutine.</summary>
+        public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine, routine.GetType().Name);
+
         /// <summary>Runs the named method, of any visibility, up to its first yield at once.</summary>
         public Coroutine StartCoroutine(string methodName, object value)
         {
