@@ -379,11 +379,12 @@ public class GameManager : MonoBehaviour
         if(TemporarySaveData.GetGameMode() == TemporarySaveData.GameMode.FullSpeed) {
             // Each event makes the game harder. In FullSpeed it speeds up sphere motion by 0.02
             // down to minSpeed. In the other modes it shortens the spawn interval by 0.04 down to
-            // 0.7 seconds.
+            // 0.7 seconds, or half that while FastSpawn has halved it.
             sphereSpeed = (sphereSpeed - 0.02f < minSpeed) ? minSpeed : sphereSpeed - 0.02f;
         }
         else {
-            spawnSpan = (spawnSpan - 0.04f < 0.7f) ? 0.7f : spawnSpan - 0.04f;
+            float minSpan = (currentEvent == Events.FastSpawn) ? 0.7f / 2 : 0.7f;
+            spawnSpan = (spawnSpan - 0.04f < minSpan) ? minSpan : spawnSpan - 0.04f;
         }
     }
 

@@ -259,6 +259,12 @@ public class PlayTests : GameTest
         Assert.Contains(places, p => !p.Key.transform.position.Equals(p.Value));
 
         NextEvent(GameManager.Events.Default);
+        // Near the floor, the halved span is not raised to the floor and then doubled past where it was.
+        typeof(GameManager).GetField("spawnSpan", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(gm, 1.2f);
+        NextEvent(GameManager.Events.FastSpawn);
+        Assert.Equal(1.2f / 2 - 0.04f, Private(gm, "spawnSpan"), 4);
+        NextEvent(GameManager.Events.Default);
+        Assert.Equal((1.2f / 2 - 0.04f) * 2 - 0.04f, Private(gm, "spawnSpan"), 4);
     }
 
     [Fact]
