@@ -18,6 +18,7 @@ public class HowToPlayScript : MonoBehaviour {
     private float prevButtonAlpha = 1.0f;
     private float nextButtonAlpha = 1.0f;
     private float titleButtonAlpha = 1.0f;
+    private bool isGoingTitle = false;
 
     void Start () {
         howtoWidth = new float[3];
@@ -81,12 +82,16 @@ public class HowToPlayScript : MonoBehaviour {
 
         GUI.color = new Color (1.0f, 1.0f, 1.0f, titleButtonAlpha);
         if (GUI.Button (new Rect (Screen.width*0.7f, Screen.height*0.85f, buttonWidth, buttonHeight), "GO TITLE", buttonStyle)) {
-            // Nothing blocks repeated clicks, so each click starts another GoTitle coroutine.
             StartCoroutine("GoTitle");
         }
     }
 
     IEnumerator GoTitle () {
+        // Guards against repeated clicks starting a second exit.
+        if (isGoingTitle) {
+            yield break;
+        }
+        isGoingTitle = true;
         audio.PlayOneShot(buttonClip);
         titleButtonAlpha = 1.0f;
         // Fades the title button from full to half alpha over about half a second before the

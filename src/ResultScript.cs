@@ -102,8 +102,10 @@ public class ResultScript : MonoBehaviour {
             sendButtonAlpha -= Time.deltaTime * 2;
         }
 
-        // The label shows "Waiting..." until the request completes.
-        buttonState = ButtonState.Message;
+        // The label shows "Waiting..." until the request completes, unless GO TITLE was pressed.
+        if (buttonState == ButtonState.SendData) {
+            buttonState = ButtonState.Message;
+        }
 
         WWWForm form = new WWWForm();
         form.AddField("name", playerName);
