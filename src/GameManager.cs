@@ -704,7 +704,7 @@ public class GameManager : MonoBehaviour
     /// <summary>
     /// Estimates the rank of a snapshot of the current score, then restarts itself so the estimate
     /// keeps following the score. Waits until CheckRanking has filled rankingData. The data must be
-    /// sorted by score in descending order, index 0 highest, and must not be empty.
+    /// sorted by score in descending order, index 0 highest.
     /// </summary>
     private IEnumerator CalcRank() {
         int l = 0, c, r = 0;
@@ -715,8 +715,8 @@ public class GameManager : MonoBehaviour
         c = rankingData.Length / 2;
         r = rankingData.Length;
         yield return new WaitForSeconds(0.01f);
-        // At or above the top entry counts as rank 1.
-        if(s >= rankingData[0].score) {
+        // At or above the top entry, or on an empty ranking, counts as rank 1.
+        if(rankingData.Length == 0 || s >= rankingData[0].score) {
             rank = 1;
             StartCoroutine("CalcRank");
             yield break;

@@ -59,6 +59,15 @@ public class RankingTests : GameTest
         WaitUntil(() => Rank() == "1", 2);
     }
 
+    [Fact]
+    public void OnAnEmptyRankingTheHudRankIsFirst()
+    {
+        Start();
+        StartServer();
+        StartGame();
+        WaitUntil(() => Rank() == "1", 2);
+    }
+
     /// <summary>The result screen of a game that scored 1234.</summary>
     void Result()
     {
