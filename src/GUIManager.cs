@@ -15,7 +15,7 @@ public class GUIManager : MonoBehaviour
 
     Rect       rightBox;
     string     rank = "--";
-    Color      gray;
+    Color      pulsingCyan;
     char[]     score;
     float      effectScale, effectAlpha, eventBoxSize;
 
@@ -34,8 +34,8 @@ public class GUIManager : MonoBehaviour
 
     void Awake()
     {
-        // Despite its name this colour is cyan (0,1,1), the HUD's base colour.
-        Color red = new Color(0, 1, 1);
+        // The HUD's base colour.
+        Color cyan = new Color(0, 1, 1);
         Font font = Resources.Load("Fonts/v dub") as Font;
 
 
@@ -44,20 +44,20 @@ public class GUIManager : MonoBehaviour
 
         fontStyle = new GUIStyle();
         fontStyle.fontSize = (int)(Screen.height * 0.02f);
-        fontStyle.normal.textColor = red;
+        fontStyle.normal.textColor = cyan;
         fontStyle.font = font;
 
 
         scoreStyle = new GUIStyle();
         scoreStyle.fontSize = (int)(Screen.height * 0.025f);
-        scoreStyle.normal.textColor = red;
+        scoreStyle.normal.textColor = cyan;
         scoreStyle.font = font;
         scoreStyle.alignment = TextAnchor.MiddleCenter;
 
 
         rankStyle = new GUIStyle();
         rankStyle.fontSize = (int)(Screen.height * 0.03f);
-        rankStyle.normal.textColor = red;
+        rankStyle.normal.textColor = cyan;
         rankStyle.font = font;
         rankStyle.alignment = TextAnchor.MiddleCenter;
 
@@ -78,7 +78,7 @@ public class GUIManager : MonoBehaviour
         rightLabelStyle = new GUIStyle();
         rightLabelStyle.alignment = TextAnchor.MiddleCenter;
         rightLabelStyle.fontSize = (int)(Screen.height * 0.015f);
-        rightLabelStyle.normal.textColor = red;
+        rightLabelStyle.normal.textColor = cyan;
         rightLabelStyle.font = font;
 
 
@@ -91,7 +91,7 @@ public class GUIManager : MonoBehaviour
         eventTimeStyle = new GUIStyle();
         eventTimeStyle.alignment = TextAnchor.MiddleCenter;
         eventTimeStyle.fontSize = (int)(Screen.height * 0.03f);
-        eventTimeStyle.normal.textColor = red;
+        eventTimeStyle.normal.textColor = cyan;
         eventTimeStyle.font = font;
 
         // Copies the event box border and padding but has no background, so only the icon is drawn
@@ -107,12 +107,11 @@ public class GUIManager : MonoBehaviour
     {
         // basic
         float sinVal = Mathf.Sin(Time.time) * 0.125f + 0.5f;
-        gray = new Color(0f, 1f, 1f, sinVal);
+        pulsingCyan = new Color(0f, 1f, 1f, sinVal);
 
-        fontStyle.normal.textColor = gray;
-        rightLabelStyle.normal.textColor = gray;
-        eventTimeStyle.normal.textColor = gray;
-        eventTimeStyle.normal.textColor = gray;
+        fontStyle.normal.textColor = pulsingCyan;
+        rightLabelStyle.normal.textColor = pulsingCyan;
+        eventTimeStyle.normal.textColor = pulsingCyan;
 
         // Pads the score to 8 digits; each digit is drawn in its own fixed-width cell. Longer
         // scores are not cut.
@@ -128,7 +127,7 @@ public class GUIManager : MonoBehaviour
         }
         else if (gm.GetScore() <= prevScore)
         {
-            scoreStyle.normal.textColor = gray;
+            scoreStyle.normal.textColor = pulsingCyan;
         }
 
         // rank flash
@@ -138,7 +137,7 @@ public class GUIManager : MonoBehaviour
         }
         else if (gm.GetRank() >= prevRank)
         {
-            rankStyle.normal.textColor = gray;
+            rankStyle.normal.textColor = pulsingCyan;
         }
 
         // score
@@ -174,7 +173,7 @@ public class GUIManager : MonoBehaviour
 
         GUI.color = Color.white;
 
-        eventTimeStyle.normal.textColor = gray;
+        eventTimeStyle.normal.textColor = pulsingCyan;
 
         // right box
         GUI.BeginGroup(rightBox);
