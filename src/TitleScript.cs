@@ -38,7 +38,7 @@ public class TitleScript : MonoBehaviour
 	// 各ボタンの透明度
 	private float startButtonAlpha = 1f;
 	private float howtoButtonAlpha = 1f;
-	private float goranButtonAlpha = 1f;
+	private float rankingButtonAlpha = 1f;
 	private float exitButtonAlpha = 1f;
 	private float mainButtonAlpha = 1f;
 	private float fullButtonAlpha = 1f;
@@ -183,7 +183,7 @@ public class TitleScript : MonoBehaviour
 		}
 
 		/*---ランキングボタン---*/
-		GUI.color = new Color(1f, 1f, 1f, goranButtonAlpha);
+		GUI.color = new Color(1f, 1f, 1f, rankingButtonAlpha);
 		if(GUI.Button(new Rect(Screen.width * 0.2f, Screen.height * 0.8f, buttonWidth, buttonHeight), "RANKING", buttonStyle))
 		{
 			StartCoroutine("GoRanking");
@@ -356,10 +356,10 @@ public class TitleScript : MonoBehaviour
 		buttonState = ButtonState.GoRanking;
 		audio.Play();
 
-		while(goranButtonAlpha > 0.3f)
+		while(rankingButtonAlpha > 0.3f)
 		{
 			yield return new WaitForSeconds(0);
-			goranButtonAlpha -= Time.deltaTime * 2;
+			rankingButtonAlpha -= Time.deltaTime * 2;
 		}
 
 		DisplayEffects.SetFadeInOutTime(1.3f);
@@ -376,10 +376,10 @@ public class TitleScript : MonoBehaviour
 
 		// The title scene stays loaded after opening the browser, so the button must fade back to
 		// 1 and the state must reset here.
-		while(goranButtonAlpha < 1)
+		while(rankingButtonAlpha < 1)
 		{
 			yield return new WaitForSeconds(0);
-			goranButtonAlpha += Time.deltaTime * 2;
+			rankingButtonAlpha += Time.deltaTime * 2;
 		}
 		buttonState = ButtonState.Default;
 	}
