@@ -34,15 +34,15 @@ public class MoveArrow : MonoBehaviour {
 
 		//	前と右にオブジェクトがあるか判断
 		RaycastHit hit;
-		Ray forward = new Ray( transform.position, transform.right );
-		Ray right = new Ray ( transform.position, transform.forward );
+		Ray right = new Ray( transform.position, transform.right );
+		Ray forward = new Ray ( transform.position, transform.forward );
 
 		// Raycasts skip layer 8 and reach 100 units.
 		int mask = 1 << 8;
 
 		// Probes local +X, then local +Z. The first hit picks 90 or 180 degrees; if neither hits,
 		// the arrow turns 270.
-		if(Physics.Raycast(forward, out hit, 100, ~mask)){
+		if(Physics.Raycast(right, out hit, 100, ~mask)){
 			Instantiate (effectPrefab, transform.position, transform.rotation);
 			renderer.material = turnMaterial;
 			tag = "movingArrow";
@@ -50,7 +50,7 @@ public class MoveArrow : MonoBehaviour {
 			//	90度旋回
 			iTween.RotateTo(gameObject, iTween.Hash("y", transform.rotation.eulerAngles.y - 90, "time", 0.1f, "oncomplete", "TurnUnLock"));
 		}
-		else if(Physics.Raycast(right, out hit, 100, ~mask)){
+		else if(Physics.Raycast(forward, out hit, 100, ~mask)){
 			Instantiate (effectPrefab, transform.position, transform.rotation);
 			renderer.material = turnMaterial;
 			tag = "movingArrow";
