@@ -446,7 +446,7 @@ public class GameManager : MonoBehaviour
             }
         }
         // Sorts in descending order of counter.
-        arrowCounters.Sort((go_1, go_2) => go_2.GetCounter() - go_1.GetCounter());
+        arrowCounters.Sort((arrow1, arrow2) => arrow2.GetCounter() - arrow1.GetCounter());
         fixedArrows = new MoveArrow[n];
         for(int i = 0; i < fixedArrows.Length; i++) {
             fixedArrows[i] = arrowCounters[i];
